@@ -8,12 +8,15 @@ namespace QuaraTor.Tests
     /// <summary>
     /// The connect job's error paths, with nothing listening on 127.0.0.1.
     /// </summary>
+    [Collection("Instrument ports")]
     public class NetworkTests
     {
         [Fact]
         public void FtpUploadWithoutServerIsUnableToConnect()
         {
-            Assert.Equal("Unable to connect", Network.FtpUpload("127.0.0.1", "QuaraTor.exe", "QuaraTorServer.exe"));
+            Nor150Communication nor150 = new Nor150Communication();
+            nor150.IpAddress = IPAddress.Loopback;
+            Assert.Equal("Unable to connect", nor150.FtpUpload());
         }
 
         [Fact]
