@@ -211,7 +211,7 @@ namespace QuaraTor
             if (_networkStream != null)
             {
                 // In rotated mode, touch coordinates are turned back into the instrument's
-                // orientation. For example, x=100, y=50 is sent as x=380, y=100.
+                // orientation. For example, x=100, y=50 is sent as x=430, y=100.
                 if (_screenRotated == true)
                 {
                     int temp = x;
