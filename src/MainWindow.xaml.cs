@@ -730,6 +730,7 @@ namespace QuaraTor
             Nor150TextOutput.Visibility = Visibility.Visible;
 
             menuConnect.IsEnabled = true;
+            menuDisconnect.IsEnabled = false;
         }
 
         //**************************
@@ -1132,11 +1133,13 @@ namespace QuaraTor
             {
                 e.Handled = true;
                 _Nor150.SendKeyDownCommand(Nor150Communication.Nor150Key.PAGEUP);
+                _Nor150.SendKeyUpCommand(Nor150Communication.Nor150Key.PAGEUP);
             }
             if (e.Key == Key.PageDown)
             {
                 e.Handled = true;
                 _Nor150.SendKeyDownCommand(Nor150Communication.Nor150Key.PAGEDOWN);
+                _Nor150.SendKeyUpCommand(Nor150Communication.Nor150Key.PAGEDOWN);
             }
            
         }

@@ -67,11 +67,11 @@ namespace QuaraTor
 		{
         	   _networkStream.WriteByte((byte)MessageType.Allowed);
         	   byte msgType = (byte)_networkStream.ReadByte();
-        	   byte uiAccessGranted = (byte)_networkStream.ReadByte();
+        	   int uiAccessGranted = _networkStream.ReadByte();
 
-        	   // Any nonzero flag grants access. Any exception, including no connection, denies
-        	   // it.
-        	   if(uiAccessGranted == 0)
+        	   // Any nonzero flag grants access. A zero flag, a link closed before the flag (-1)
+        	   // and any exception, including no connection, deny it.
+        	   if(uiAccessGranted <= 0)
             	   {
                 	 return false;
               	   }

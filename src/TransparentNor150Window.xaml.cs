@@ -47,7 +47,7 @@ namespace QuaraTor
             SizeToContent = SizeToContent.Manual;
 
             _mainWindow = mainWindow;
-            _ZoomFactor = 1.0;
+            _ZoomFactor = Zoom;
 
             _KeyboardWindow = null;
 

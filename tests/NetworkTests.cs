@@ -1,5 +1,7 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using QuaraTor;
 using Xunit;
 
@@ -38,6 +40,27 @@ namespace QuaraTor.Tests
             nor150.IpAddress = IPAddress.Loopback;
             Assert.False(nor150.GetAllowed());
             Assert.Equal(Nor150Communication.LedStatus.LED_IDLE, nor150.GetNor150LedCommand());
+        }
+
+        [Fact]
+        public async Task InstrumentClosingBeforeAnswerIsNotAllowed()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 15001);
+            listener.Start();
+            try
+            {
+                // Reads the access request, then closes without answering.
+                Task closing = Task.Run(() => { using (TcpClient client = listener.AcceptTcpClient()) client.GetStream().ReadByte(); });
+                Nor150Communication nor150 = new Nor150Communication();
+                nor150.IpAddress = IPAddress.Loopback;
+                nor150.Connect();
+                Assert.False(nor150.GetAllowed());
+                await closing;
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }
