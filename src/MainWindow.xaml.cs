@@ -794,8 +794,7 @@ namespace QuaraTor
                 // keeps the three-digit "D3" width used below.
                 string lastFileName = Directory.GetFiles(targetDirectory, "Screen*.bmp")
                                         .OrderBy(f => f)
-                                        .Last()
-                                        .ToString();
+                                        .Last();
                 int lastIndex = lastFileName.LastIndexOf('.');
                 // The index is the three characters before the extension, so "Screen007.bmp" gives
                 // 7 and the next file is "Screen008.bmp". An empty folder makes Last() throw, and

@@ -211,7 +211,7 @@ namespace QuaraTor
             ClientAreaColumnDefinition.Width = new GridLength(_ZoomFactor * _mainWindow.ClientGridCellSize.Width);
             ClientAreaRowDefinition.Height = new GridLength(_ZoomFactor * _mainWindow.ClientGridCellSize.Height);
 
-            Nor150TopBackground.Width = _ZoomFactor * (double)MainWindow.BackgroundWidth;
+            Nor150TopBackground.Width = _ZoomFactor * MainWindow.BackgroundWidth;
 
             LedGrid.SetValue(Grid.ColumnProperty, 0);
             LedGrid.Margin = new Thickness(_ZoomFactor * _mainWindow.LedPosition.X, _ZoomFactor * _mainWindow.LedPosition.Y, 0, 0);
@@ -221,7 +221,7 @@ namespace QuaraTor
             ScreenGrid.Margin = new Thickness(_ZoomFactor * _mainWindow.ScreenPosition.X, _ZoomFactor * _mainWindow.ScreenPosition.Y, 0, 0);
             Nor150TextOutput.Width = _ZoomFactor * ScreenDefaultSize.Width;
             Nor150TextOutput.Height = _ZoomFactor * ScreenDefaultSize.Height;
-            Nor150TextOutput.FontSize = _ZoomFactor * ((double)_mainWindow.ScreenDefaultFontSize);
+            Nor150TextOutput.FontSize = _ZoomFactor * _mainWindow.ScreenDefaultFontSize;
             // The screen image takes the text box's size, so both cover the same area and can
             // simply be swapped by visibility.
             Nor150Screen.Width = Nor150TextOutput.Width;
@@ -232,7 +232,7 @@ namespace QuaraTor
             KeyboardGrid.VerticalAlignment = VerticalAlignment.Top;
             KeyboardGrid.Height = _ZoomFactor * _mainWindow.KeyboardHeight;
 
-            Nor150BottumBackground.Width = _ZoomFactor * (double)MainWindow.BackgroundWidth;
+            Nor150BottumBackground.Width = _ZoomFactor * MainWindow.BackgroundWidth;
 
             // The key area is inset 50 by 3 at zoom 1.
             ButtonsGrid.Margin = new Thickness(_ZoomFactor * 50, _ZoomFactor * 3, 0, 0);
@@ -333,7 +333,7 @@ namespace QuaraTor
                     SetLED(LED);
                 }
             }
-            catch (Exception ex)
+            catch
             {
                 ConnectionLost();
             }
