@@ -636,8 +636,7 @@ namespace QuaraTor
             buttonMemory.Width = zoomFactor * buttonMemoryDefaultWidth;
             buttonMemory.Height = zoomFactor * buttonMemoryDefaultHeight;
             buttonMemory.Margin = new Thickness(zoomFactor * buttonMemoryDefaultMargin.Left, zoomFactor * buttonMemoryDefaultMargin.Top, 0, 0);
-            // 16 is the MEM font size set in XAML, written here as a literal.
-            buttonMemory.FontSize = zoomFactor * 16;
+            buttonMemory.FontSize = zoomFactor * buttonMemoryDefaultFontSize;
 
             buttonStartStop.Width = zoomFactor * buttonStartStopDefaultWidth;
             buttonStartStop.Height = zoomFactor * buttonStartStopDefaultHeight;

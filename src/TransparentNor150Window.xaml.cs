@@ -274,9 +274,7 @@ namespace QuaraTor
             buttonMemory.Width = zoomFactor * _mainWindow.buttonMemoryDefaultWidth;
             buttonMemory.Height = zoomFactor * _mainWindow.buttonMemoryDefaultHeight;
             buttonMemory.Margin = new Thickness(zoomFactor * _mainWindow.buttonMemoryDefaultMargin.Left, zoomFactor * _mainWindow.buttonMemoryDefaultMargin.Top, 0, 0);
-            // This font size is 16 scaled by the zoom, not taken from _mainWindow like the other
-            // buttons.
-            buttonMemory.FontSize = zoomFactor * 16;
+            buttonMemory.FontSize = zoomFactor * _mainWindow.buttonMemoryDefaultFontSize;
             buttonStartStop.Width = zoomFactor * _mainWindow.buttonStartStopDefaultWidth;
             buttonStartStop.Height = zoomFactor * _mainWindow.buttonStartStopDefaultHeight;
             buttonStartStop.Margin = new Thickness(zoomFactor * _mainWindow.buttonStartStopDefaultMargin.Left, zoomFactor * _mainWindow.buttonStartStopDefaultMargin.Top, 0, 0);
