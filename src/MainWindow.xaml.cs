@@ -871,8 +871,8 @@ namespace QuaraTor
                         else
                         {
                             // guess port from address found
-                            string ip1 = usbIpAddress.Substring(0, usbIpAddress.LastIndexOf('.'));
-                            _Nor150.IpAddress = IPAddress.Parse(ip1 + ".1");
+                            string usbNetworkPrefix = usbIpAddress.Substring(0, usbIpAddress.LastIndexOf('.'));
+                            _Nor150.IpAddress = IPAddress.Parse(usbNetworkPrefix + ".1");
                         }
                         Output("found");
                     }

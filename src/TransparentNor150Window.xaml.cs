@@ -240,8 +240,8 @@ namespace QuaraTor
 
             // At zoom 1 the window is 390 wide and 668 + 2 * 167 = 1002 high. MaxHeight is three
             // times that, 3006.
-            this.MaxHeight = 3 * (1 * 668 + 2 * 167);
-            this.Height = _ZoomFactor * (1 * 668 + 2 * 167);
+            this.MaxHeight = 3 * (668 + 2 * 167);
+            this.Height = _ZoomFactor * (668 + 2 * 167);
             this.Width = _ZoomFactor * 390;
         }
 
@@ -395,8 +395,7 @@ namespace QuaraTor
         private void Nor150Top_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             drag = true;
-            var xy = e.GetPosition(this);
-            start_point = xy;
+            start_point = e.GetPosition(this);
 
             (sender as UIElement).CaptureMouse();
         }
@@ -405,13 +404,12 @@ namespace QuaraTor
         {
             if (drag)
             {
-                var xy = e.GetPosition(this);
                 // PointToScreen is needed because the window itself moves while dragging, so
                 // window-relative positions cannot be compared between moves.
-                var start_point2 = this.PointToScreen(xy);
+                var cursorOnScreen = this.PointToScreen(e.GetPosition(this));
                 // New window origin = cursor position on screen minus the offset taken at the
                 // press.
-                Point newpoint = new Point(start_point2.X - start_point.X, start_point2.Y - start_point.Y);
+                Point newpoint = new Point(cursorOnScreen.X - start_point.X, cursorOnScreen.Y - start_point.Y);
                 Left = newpoint.X;
                 Top = newpoint.Y;
             }
@@ -437,10 +435,9 @@ namespace QuaraTor
             KeyboardWindow virtualKeyboardWindow = new KeyboardWindow(this);
             _KeyboardWindow = virtualKeyboardWindow;
 
-            var xy = e.GetPosition(this);
-            var screen_value = this.PointToScreen(xy);
-            virtualKeyboardWindow.Left = screen_value.X - virtualKeyboardWindow.Width / 2;
-            virtualKeyboardWindow.Top = screen_value.Y;
+            var clickOnScreen = this.PointToScreen(e.GetPosition(this));
+            virtualKeyboardWindow.Left = clickOnScreen.X - virtualKeyboardWindow.Width / 2;
+            virtualKeyboardWindow.Top = clickOnScreen.Y;
             virtualKeyboardWindow.Show();
             virtualKeyboardWindow.DragMove();
         }
